@@ -11,7 +11,7 @@ public class Explosion {
 
 	private const int raycastMask = 0;
 
-	public static void Go(GameObject prefab, Vector3 pos, bool damagePlayer, float damageRadius, float damage, float criticalRadius, float criticalDamage){
+	public static void Go(GameObject prefab, Vector3 pos, bool damagePlayer, float damageRadius = 30, float damage = 1, float criticalRadius = 10, float criticalDamage = 3){
 		GameObject go = (GameObject)UnityEngine.Object.Instantiate (prefab, pos, Quaternion.identity);
 		Wwise.Event (AK.EVENTS.PLAY_EXPLO, go);
 		PlayerCamera.Shake ();

@@ -125,6 +125,7 @@ public class RigidbodyController : MonoBehaviour
         switch (this.mode)
         {
             case Mode.Target:
+            case Mode.GoAndLookForward:
                 {
                     Vector3 targetVector = this.target - this.transform.position;
                     targetVector.y = 0f;
@@ -188,6 +189,7 @@ public class RigidbodyController : MonoBehaviour
     {
         Stop,
         Target,
-        Velocity
+        Velocity,
+        GoAndLookForward
     }
 }
