@@ -135,7 +135,7 @@ public class Host
 		}
 		var camera = Camera.main;
 		if (camera != null) {
-			foreach (var c in UnityEngine.Object.FindObjectsOfType<Collider>().Where(c => c.enabled).Select(c => c.gameObject).Distinct()) {
+			foreach (var c in UnityEngine.Object.FindObjectsOfType<Collider>().Where(c => c.enabled && c.transform.parent == null).Select(c => c.gameObject).Distinct()) {
 				var p = camera.WorldToScreenPoint(c.transform.position);
 				if (p.z > 0 && p.x >= 0 && p.x <= UnityEngine.Screen.width && p.y >= 0 && p.y <= UnityEngine.Screen.height) {
 					s.AppendFormat("object {0} at ({1:0}, {2:0})\n", c.name, p.x, UnityEngine.Screen.height - p.y);

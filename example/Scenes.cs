@@ -147,11 +147,4 @@ public static partial class Scenes
 		Transition(tutorial);
 		tutorial.AddComponent<Tutorial>().skin = skin;
 	}
-
-	static void Map()
-	{
-		MainCamera();
-		Input();
-		Transition(new GameObject("GameController"));
-	}
 }

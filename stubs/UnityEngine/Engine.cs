@@ -223,13 +223,6 @@ namespace UnityEngine {
 			var source = original as GameObject ?? ((Component)original).gameObject;
 			var copy = Copy(source, null, map);
 			copy.name = source.name + "(Clone)";
-			if (place) {
-				copy.transform.localPosition = position;
-				copy.transform.localRotation = rotation;
-			} else {
-				copy.transform.localPosition = source.transform.position;
-				copy.transform.localRotation = source.transform.rotation;
-			}
 			var added = new List<MonoBehaviour>();
 			foreach (var pair in map.ToList()) {
 				var from = pair.Key as Component;
@@ -239,6 +232,9 @@ namespace UnityEngine {
 				to.Cloned();
 				if (to is MonoBehaviour) added.Add((MonoBehaviour)to);
 			}
+			copy.transform.localPosition = place ? position : source.transform.position;
+			copy.transform.localRotation = place ? rotation : source.transform.rotation;
+			copy.transform.localScale = source.transform.lossyScale;
 			foreach (var b in added) Register(b);
 			if (pendingAwake != null) pendingAwake.AddRange(added); else foreach (var b in added) Awake(b);
 			return (Object)map[original];
