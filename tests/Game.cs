@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -30,6 +31,50 @@ public class Game
 		Engine.Errors.Clear();
 		host.Start(prefsPath);
 		host.Frames(2);
+	}
+
+	/// <summary>A game on the free map, started from the menu, once the player has dropped in.</summary>
+	public static Game OnMap()
+	{
+		var game = new Game();
+		game.Do("tap 1000 186", "tap 178 360", "wait 1.5", "tap 640 600");
+		game.Until(() => game.Player != null && GameObject.Find("PlayerSpawn") == null);
+		return game;
+	}
+
+	/// <summary>Runs frames until the condition holds, at most ten seconds of them.</summary>
+	public void Until(Func<bool> condition)
+	{
+		for (int i = 0; i < 600 && !condition(); i++) host.Frames(1);
+		Assert.True(condition());
+	}
+
+	public Player Player {
+		get {
+			var p = GameObject.FindGameObjectWithTag("Player");
+			return p == null ? null : p.GetComponent<Player>();
+		}
+	}
+
+	/// <summary>GUI coordinates of a point of the world, as the host's commands take them.</summary>
+	public string At(Vector3 world)
+	{
+		var p = Camera.main.WorldToScreenPoint(world);
+		return string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0} {1}", p.x, UnityEngine.Screen.height - p.y);
+	}
+
+	public void Tap(Vector3 world)
+	{
+		Do("tap " + At(world));
+	}
+
+	/// <summary>A live copy of one of the map's prefabs (the cheat console lists them all).</summary>
+	public GameObject Put(string prefab, Vector3 position)
+	{
+		var spawns = GameObject.FindGameObjectWithTag("GameController").GetComponent<CheatConsole>().spawns;
+		var copy = (GameObject)UnityEngine.Object.Instantiate(spawns.First(s => s.Name == prefab).Prefab, position, Quaternion.identity);
+		host.Frames(1);
+		return copy;
 	}
 
 	public string Screen { get { return host.Screen(); } }
