@@ -97,7 +97,7 @@ public static partial class Scenes
 		var hound = Melee("Frost Hound", 0.6f, 14, 0.8f, "Play_Hound_Death", splat,
 			new MeleeAI.Attack { animation = Clip("HoundAttack", 0.8f), moveSpeed = 15, damages = new[] { 0.4f }, minDot = 0.5f, wwiseEvent = "Play_Hound_Attack", wwiseDelay = 0.1f, damage = 0.15f, knockBack = 3 });
 		var giant = Melee("Frost Giant", 6, 5, 2, "Play_Frost_Death", splat,
-			new MeleeAI.Attack { animation = Clip("GiantStomp", 2), damages = new[] { 0.8f, 1.4f }, destruction = true, minDot = 0, wwiseEvent = "Play_Frost_Attack_Stomp", wwiseDelay = 0.6f, damage = 0.4f, knockBack = 15, postDelay = 1 });
+			new MeleeAI.Attack { animation = Clip("GiantStomp", 2), damages = new[] { 0.8f, 1.4f }, destruction = true, minDot = 0, wwiseEvent = "Play_Frost_Attack_Stomp", wwiseDelay = 0.6f, damage = 0.4f, knockBack = 30, postDelay = 1 });
 		var footsteps = giant.GetComponent<EnemyHealth>().animation;
 		footsteps.gameObject.AddComponent<SoundTrigger>().wwiseEvent = "Play_Frost_Foot";
 		footsteps["GiantWalk"].clip.Event(0.5f, "TriggerSound");
@@ -237,7 +237,7 @@ public static partial class Scenes
 	{
 		var prefab = Engine.Prefab(type);
 		prefab.layer = Constants.Enemy;
-		prefab.AddComponent<Rigidbody>();
+		prefab.AddComponent<Rigidbody>().mass = size * size * size;
 		Capsule(prefab, 1.5f * size, 4 * size);
 		var controller = prefab.AddComponent<RigidbodyController>();
 		controller.maxSpeed = speed;

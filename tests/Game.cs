@@ -25,6 +25,7 @@ public class Game
 		CheatConsole.Unlocked = false;
 		Tutorial.NextLevel = null;
 		Time.timeScale = 1;
+		Time.time = Time.unscaledTime = 0;
 		Debug.isDebugBuild = false;
 		UnityEngine.Random.InitState(1);
 		AkSoundEngine.posted.Clear();

@@ -183,11 +183,13 @@ namespace UnityEngine {
 			foreach (var body in Engine.objects.SelectMany(g => g.components.OfType<Rigidbody>()).ToList()) {
 				if (body.isKinematic || !body.detectCollisions || body.destroyed) continue;
 				if (body.useGravity) body.velocity += gravity * dt;
-				body.transform.position += body.velocity * dt;
+				var move = body.velocity * dt;
+				body.transform.position += move;
 				foreach (var own in body.GetComponents<Collider>().Where(c => c.Active && !c.isTrigger)) {
 					foreach (var ground in all.Where(c => !c.isTrigger && c.attachedRigidbody == null && c.Meets(own))) {
+						// Only a body that was on or above the top lands on it; one that walks into its side passes.
 						Bounds g = ground.bounds, b = own.bounds;
-						if (b.center.y < g.max.y) continue;
+						if (b.min.y - move.y < g.max.y - 0.05f) continue;
 						body.transform.position += new Vector3(0, g.max.y - b.min.y, 0);
 						var v = body.velocity;
 						v.y = Math.Max(0, v.y);
