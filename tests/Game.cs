@@ -70,11 +70,11 @@ public class Game
 	}
 
 	/// <summary>A live copy of one of the map's prefabs (the cheat console lists them all).</summary>
-	public GameObject Put(string prefab, Vector3 position)
+	public GameObject Put(string prefab, Vector3 position, bool runFrame = true)
 	{
 		var spawns = GameObject.FindGameObjectWithTag("GameController").GetComponent<CheatConsole>().spawns;
 		var copy = (GameObject)UnityEngine.Object.Instantiate(spawns.First(s => s.Name == prefab).Prefab, position, Quaternion.identity);
-		host.Frames(1);
+		if (runFrame) host.Frames(1);
 		return copy;
 	}
 
