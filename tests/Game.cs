@@ -18,6 +18,7 @@ public class Game
 
 	public Game(string prefsPath = null)
 	{
+		Debug.isDebugBuild = false;
 		PlayerPrefs.Path = prefsPath;
 		typeof(Quests).GetField("counts", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 		((HashSet<string>)typeof(StoreInventory).GetField("owned", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
@@ -26,7 +27,6 @@ public class Game
 		Tutorial.NextLevel = null;
 		Time.timeScale = 1;
 		Time.time = Time.unscaledTime = 0;
-		Debug.isDebugBuild = false;
 		UnityEngine.Random.InitState(1);
 		AkSoundEngine.posted.Clear();
 		Engine.Errors.Clear();
@@ -35,9 +35,10 @@ public class Game
 	}
 
 	/// <summary>A game on the free map, started from the menu, once the player has dropped in.</summary>
-	public static Game OnMap()
+	public static Game OnMap(string prefsPath = null, bool debugBuild = false)
 	{
-		var game = new Game();
+		var game = new Game(prefsPath);
+		Debug.isDebugBuild = debugBuild;
 		game.Do("tap 1000 186", "tap 178 360", "wait 1.5", "tap 640 600");
 		game.Until(() => game.Player != null && GameObject.Find("PlayerSpawn") == null);
 		return game;
