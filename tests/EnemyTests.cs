@@ -1,19 +1,9 @@
-using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Xunit;
 
 public class EnemyTests
 {
-	static List<string> progress()
-	{
-		var list = new List<string>();
-		Quests.OnProgress += (name, count, type, add) => list.Add(name + (type == null ? "" : " " + type) + " " + count);
-		return list;
-	}
-
-	static Spawner spawner { get { return GameObject.FindGameObjectWithTag("Map").GetComponent<Spawner>(); } }
-
 	static void killAll()
 	{
 		foreach (var e in EnemyHealth.Enemies.ToList()) e.Damage(100);
@@ -23,8 +13,8 @@ public class EnemyTests
 	public void WavesRunInOrderUntilTheGameIsWon()
 	{
 		var game = Game.OnMap();
-		var sun = spawner.light;
-		spawner.enabled = true;
+		var sun = Game.Spawner.light;
+		Game.Spawner.enabled = true;
 		game.Do("wait 1.5");
 		Assert.Contains("label \"Wave 1\"", game.Screen);
 		Assert.Contains("PLAY_MUS_WAVESTART", game.Sounds);
@@ -37,12 +27,12 @@ public class EnemyTests
 
 		killAll();
 		game.Do("wait 0.1");
-		Assert.Equal(2, spawner.CurrentWave);
+		Assert.Equal(2, Game.Spawner.CurrentWave);
 		game.Do("wait 3.5");
 		Assert.Equal(1 - 1 / 7f, sun.intensity, 2);
 		Assert.Contains("label \"Wave 2\"", game.Screen);
 
-		spawner.GoTo(6);
+		Game.Spawner.GoTo(6);
 		game.Do("wait 1.1");
 		Assert.Contains("\"You survived!\"", game.Screen);
 		Assert.Contains("PLAY_MUS_GAMEOVER", game.Sounds);
@@ -53,7 +43,7 @@ public class EnemyTests
 	public void MeleeEnemiesChaseTurnAndHitOnTheirAttacksTimes()
 	{
 		var game = Game.OnMap();
-		var list = progress();
+		var list = Game.Progress();
 		var player = game.Player;
 		var health = player.GetComponent<PlayerHealth>();
 		var harvester = game.Put("Harvester", new Vector3(12, 3, 0)).GetComponent<EnemyHealth>();
@@ -93,7 +83,7 @@ public class EnemyTests
 	public void PhantomsTeleportToAFarPlayerAndExplodeOnDeath()
 	{
 		var game = Game.OnMap();
-		var list = progress();
+		var list = Game.Progress();
 		var player = game.Player;
 		var phantom = game.Put("Phantom", new Vector3(40, 3, 40)).GetComponent<EnemyHealth>();
 		game.Until(() => game.Sounds.Contains("PLAY_PHANTOM_TELEPORT"));
@@ -116,7 +106,7 @@ public class EnemyTests
 	public void HuntersKeepTheirDistanceAndSummonMinions()
 	{
 		var game = Game.OnMap();
-		var list = progress();
+		var list = Game.Progress();
 		var player = game.Player;
 		var hunter = game.Put("Hunter", new Vector3(10, 5, 10)).GetComponent<EnemyHealth>();
 		game.Do("wait 2");
@@ -145,7 +135,7 @@ public class EnemyTests
 	public void DeadEnemiesPayDoshDropLootAndGo()
 	{
 		var game = Game.OnMap();
-		var list = progress();
+		var list = Game.Progress();
 		var loot = GameObject.FindGameObjectWithTag("GameController").GetComponent<LootDropper>();
 		foreach (var entry in loot.entries) foreach (var drop in entry.Drops) drop.Odds = 1;
 		int batteries = Object.FindObjectsOfType<Battery>().Length;
@@ -170,7 +160,7 @@ public class EnemyTests
 		Assert.Contains("killinarow Frost Hound 1", list);
 		Assert.Equal(batteries + 1, Object.FindObjectsOfType<Battery>().Length);
 
-		spawner.GoTo(5);
+		Game.Spawner.GoTo(5);
 		game.Put("Hunter", new Vector3(-20, 5, -20)).GetComponent<EnemyHealth>().Damage(5);
 		Assert.Equal(batteries + 1, Object.FindObjectsOfType<Battery>().Length);
 		game.Do("wait 3");

@@ -81,6 +81,16 @@ public class Game
 
 	public string Screen { get { return host.Screen(); } }
 
+	public static Spawner Spawner { get { return GameObject.FindGameObjectWithTag("Map").GetComponent<Spawner>(); } }
+
+	/// <summary>Each mission event from now on, as "name[ type] count".</summary>
+	public static List<string> Progress()
+	{
+		var list = new List<string>();
+		Quests.OnProgress += (name, count, type, add) => list.Add(name + (type == null ? "" : " " + type) + " " + count);
+		return list;
+	}
+
 	public string Scene { get { return Application.loadedLevelName; } }
 
 	public void Do(params string[] commands)

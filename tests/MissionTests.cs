@@ -7,8 +7,6 @@ public class MissionTests
 {
 	const string Cheat = "tap 1238 514";
 
-	static Spawner spawner { get { return GameObject.FindGameObjectWithTag("Map").GetComponent<Spawner>(); } }
-
 	static void kill(Game game, string type, int count)
 	{
 		for (int i = 0; i < count; i++) game.Put(type, new Vector3(30, 3, 30)).GetComponent<EnemyHealth>().Damage(10);
@@ -48,9 +46,9 @@ public class MissionTests
 		Quests.CheatForce("oneweapon");
 		game.Do("wait 0.6");
 		Assert.Contains(game.Screen.Split('\n'), l => l.StartsWith("label \"Clear a wave with one weapon (wave 5+)\"") && l.EndsWith("rgba(1, 0, 0, 1)"));
-		spawner.GoTo(5);
+		Game.Spawner.GoTo(5);
 		Assert.Equal(0, Quests.GetCount("oneweapon_x1@5"));
-		spawner.GoTo(6);
+		Game.Spawner.GoTo(6);
 		Assert.Equal(1, Quests.GetCount("oneweapon_x1@5"));
 		Assert.Contains("PLAY_MISSIONCOMPLETE", game.Sounds);
 	}
@@ -91,9 +89,9 @@ public class MissionTests
 		Assert.Contains("textfield \"\"", game.Screen);
 		game.Do("type wave 3");
 		Assert.Equal(1, Time.timeScale);
-		Assert.True(spawner.enabled);
+		Assert.True(Game.Spawner.enabled);
 		game.Do(Cheat, "type wave 3", "wait 0.1");
-		Assert.Equal(3, spawner.CurrentWave);
+		Assert.Equal(3, Game.Spawner.CurrentWave);
 
 		game.Do(Cheat, "type dosh 50", Cheat, "type dosh lots", Cheat, "type level 4");
 		Assert.Equal(50, game.Player.dosh);

@@ -109,8 +109,7 @@ public class PlayerTests
 	{
 		var game = Game.OnMap();
 		var player = game.Player;
-		var progress = new System.Collections.Generic.List<string>();
-		Quests.OnProgress += (name, count, type, add) => progress.Add(name + " " + type);
+		var progress = Game.Progress();
 		var battery = game.Put("Battery", Vector3.zero).GetComponent<Battery>();
 		battery.Attach(player.gameObject);
 		var hound = game.Put("Frost Hound", new Vector3(6, 3, 6)).GetComponent<EnemyHealth>();
@@ -124,7 +123,7 @@ public class PlayerTests
 		game.Do("wait 0.5");
 		Assert.False(hound.alive);
 		Assert.Single(game.Sounds, s => s == "PLAY_PLAYER_MELEE");
-		Assert.Contains("melee Frost Hound", progress);
+		Assert.Contains("melee Frost Hound 1", progress);
 		Assert.Equal(Player.State.Idle, player.currentState);
 		game.Until(() => battery == null);
 		Assert.Contains("PLAY_EXPLO", game.Sounds);
@@ -135,7 +134,7 @@ public class PlayerTests
 	{
 		var game = Game.OnMap();
 		var pistol = pickUpPistol(game);
-		var spawner = GameObject.FindGameObjectWithTag("Map").GetComponent<Spawner>();
+		var spawner = Game.Spawner;
 		game.Do(Reload, "up");
 		Assert.Equal(Weapon.ReloadState.Idle, pistol.state);
 		Assert.False(spawner.enabled);
@@ -253,8 +252,7 @@ public class PlayerTests
 	{
 		var game = Game.OnMap();
 		var health = game.Player.GetComponent<PlayerHealth>();
-		var progress = new System.Collections.Generic.List<string>();
-		Quests.OnProgress += (name, count, type, add) => progress.Add(name);
+		var progress = Game.Progress();
 		Assert.False(health.Buff(0.1f));
 
 		health.Damage(0.3f);
@@ -268,10 +266,10 @@ public class PlayerTests
 
 		game.Do("wait 5");
 		Assert.InRange(health.value, 0.5f, 0.99f);
-		Assert.DoesNotContain("neardeath", progress);
+		Assert.DoesNotContain("neardeath 1", progress);
 		game.Do("wait 1.5");
 		Assert.Equal(1, health.value);
-		Assert.Contains("neardeath", progress);
+		Assert.Contains("neardeath 1", progress);
 
 		game.Do("wait 0.3");
 		health.Damage(0.2f);

@@ -1,17 +1,9 @@
-using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Xunit;
 
 public class ShopTests
 {
-	static List<string> progress()
-	{
-		var list = new List<string>();
-		Quests.OnProgress += (name, count, type, add) => list.Add(name + (type == null ? "" : " " + type) + " " + count);
-		return list;
-	}
-
 	static string prompt(Game game, string text)
 	{
 		return game.Screen.Split('\n').FirstOrDefault(l => l.StartsWith("label \"" + text + "\""));
@@ -49,7 +41,7 @@ public class ShopTests
 	public void TurretsUpgradeChargeFromTheCarriedBatteryAndShoot()
 	{
 		var game = Game.OnMap();
-		var list = progress();
+		var list = Game.Progress();
 		var player = game.Player;
 		var turret = GameObject.Find("Turret").GetComponent<Turret>();
 		var near = turret.transform.position + new Vector3(-6, 3, 0);
@@ -93,7 +85,7 @@ public class ShopTests
 	public void BatteriesArePickedUpByWalkingOverThemAndExplodeWhenThrown()
 	{
 		var game = Game.OnMap();
-		var list = progress();
+		var list = Game.Progress();
 		var player = game.Player;
 		var battery = game.Put("Battery", player.transform.position + new Vector3(2, 0, 0)).GetComponent<Battery>();
 		Assert.Same(battery, player.battery);
