@@ -29,7 +29,6 @@ public class Game
 		Time.time = Time.unscaledTime = 0;
 		UnityEngine.Random.InitState(1);
 		AkSoundEngine.posted.Clear();
-		Engine.Errors.Clear();
 		host.Start(prefsPath);
 		host.Frames(2);
 	}

@@ -12,7 +12,6 @@ namespace UnityEngine {
 		internal static List<GameObject> objects = new List<GameObject>();
 		static List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
 		static List<MonoBehaviour> pendingAwake;
-		static int nextOrder;
 		static List<KeyValuePair<Object, float>> pendingDestroy = new List<KeyValuePair<Object, float>>();
 		static Dictionary<string, Action> scenes = new Dictionary<string, Action>();
 		static Dictionary<string, MethodInfo> methods = new Dictionary<string, MethodInfo>();
@@ -20,9 +19,6 @@ namespace UnityEngine {
 
 		/// <summary>Told the name of each scene as it loads.</summary>
 		public static Action<string> LevelLoaded;
-
-		/// <summary>Every exception a script threw; Unity logs them and goes on, and so does this.</summary>
-		public static List<Exception> Errors = new List<Exception>();
 
 		public static void RegisterScene(string name, Action build) { scenes[name] = build; }
 
@@ -182,10 +178,7 @@ namespace UnityEngine {
 			if (pendingAwake != null) pendingAwake.Add(b); else Awake(b);
 		}
 
-		static void Register(MonoBehaviour b) {
-			b.order = nextOrder++;
-			behaviours.Add(b);
-		}
+		static void Register(MonoBehaviour b) { behaviours.Add(b); }
 
 		internal static void Destroy(Object o, float t) {
 			if (o != null) pendingDestroy.Add(new KeyValuePair<Object, float>(o, Time.time + t));

@@ -54,8 +54,6 @@ namespace UnityEngine {
 		public Rect rect;
 		public Texture texture;
 		public Color color;
-		public int depth;
-		public float rotation;
 	}
 
 	public static class GUI {
@@ -82,7 +80,7 @@ namespace UnityEngine {
 		}
 
 		static void Record(string kind, Rect rect, string text, Texture texture, Color tint) {
-			drawn.Add(new Drawn { kind = kind, rect = rect, text = text, texture = texture, color = color * tint, depth = depth, rotation = matrix.rotation });
+			drawn.Add(new Drawn { kind = kind, rect = rect, text = text, texture = texture, color = color * tint });
 		}
 
 		public static void Label(Rect position, string text, GUIStyle style) { Record("Label", position, text, null, style.normal.textColor); }
@@ -109,9 +107,8 @@ namespace UnityEngine {
 		public static void FocusControl(string name) { focused = name; }
 	}
 
+	/// <summary>The GUI record keeps rects as given, unrotated.</summary>
 	public static class GUIUtility {
-		public static void RotateAroundPivot(float angle, Vector2 pivot) {
-			GUI.matrix = new Matrix4x4 { rotation = GUI.matrix.rotation + angle };
-		}
+		public static void RotateAroundPivot(float angle, Vector2 pivot) { }
 	}
 }

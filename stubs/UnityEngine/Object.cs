@@ -46,7 +46,6 @@ namespace UnityEngine {
 
 		/// <summary>A live scene object; Engine.Prefab makes one that neither runs nor is found.</summary>
 		public GameObject(string name) : this(name, false) { }
-		public GameObject() : this("New Game Object") { }
 		internal GameObject(string name, bool prefab) {
 			this.name = name;
 			isPrefab = prefab;
@@ -55,7 +54,6 @@ namespace UnityEngine {
 		}
 
 		public Transform transform { get { return (Transform)components[0]; } }
-		public GameObject gameObject { get { return this; } }
 		public string tag { get { return _tag; } set { _tag = value; } }
 		public int layer { get; set; }
 
@@ -93,7 +91,6 @@ namespace UnityEngine {
 	public class Component : Object {
 		public GameObject gameObject { get; internal set; }
 		public Transform transform { get { return gameObject.transform; } }
-		public string tag { get { return gameObject.tag; } }
 		public override string name { get { return gameObject.name; } set { gameObject.name = value; } }
 
 		public T GetComponent<T>() { return gameObject.GetComponent<T>(); }
@@ -112,7 +109,6 @@ namespace UnityEngine {
 
 	public class MonoBehaviour : Behaviour {
 		internal bool awoken, started;
-		internal int order;
 		internal List<Coroutine> coroutines = new List<Coroutine>();
 
 		public Coroutine StartCoroutine(IEnumerator routine) {
@@ -141,7 +137,7 @@ namespace UnityEngine {
 
 	public class WaitForEndOfFrame : YieldInstruction { }
 
-	public class Transform : Component, IEnumerable {
+	public class Transform : Component {
 		internal Transform _parent;
 		internal List<Transform> children = new List<Transform>();
 
@@ -197,8 +193,6 @@ namespace UnityEngine {
 			foreach (var c in children.ToList())
 				foreach (var t in c.Hierarchy()) yield return t;
 		}
-
-		public IEnumerator GetEnumerator() { return children.ToList().GetEnumerator(); }
 	}
 
 	[AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]

@@ -123,7 +123,6 @@ namespace UnityEngine {
 		public Vector3 velocity;
 		public bool isKinematic;
 		public bool detectCollisions = true;
-		public bool useGravity = true;
 		public float mass = 1;
 
 		public void AddForce(Vector3 force, ForceMode mode) {
@@ -182,7 +181,7 @@ namespace UnityEngine {
 			var all = colliders();
 			foreach (var body in Engine.objects.SelectMany(g => g.components.OfType<Rigidbody>()).ToList()) {
 				if (body.isKinematic || !body.detectCollisions || body.destroyed) continue;
-				if (body.useGravity) body.velocity += gravity * dt;
+				body.velocity += gravity * dt;
 				var move = body.velocity * dt;
 				body.transform.position += move;
 				foreach (var own in body.GetComponents<Collider>().Where(c => c.Active && !c.isTrigger)) {

@@ -40,10 +40,8 @@ namespace UnityEngine {
 
 		public static void Log(object message) { Console.Error.WriteLine(message); }
 		public static void LogError(object message) { Console.Error.WriteLine("Error: " + message); }
-		public static void LogException(Exception e) {
-			Engine.Errors.Add(e);
-			Console.Error.WriteLine(e);
-		}
+		/// <summary>Unity logs what a script throws and goes on; so does the engine stand-in.</summary>
+		public static void LogException(Exception e) { Console.Error.WriteLine(e); }
 	}
 
 	/// <summary>A dictionary kept in the file that Path names (none: kept in memory only).</summary>
