@@ -197,13 +197,21 @@ public static partial class Scenes
 		Animated(flag, wave.clip);
 	}
 
-	static GameObject Weapon<T>(string type, int mags) where T : Weapon
+	/// <summary>A thing that lies on the ground to be picked up: a body, a trigger for its reach, falls away off the map.</summary>
+	static GameObject Pickup(string name, float reach, float height)
 	{
-		var prefab = Engine.Prefab(type);
+		var prefab = Engine.Prefab(name);
 		prefab.layer = Constants.EnemyIgnore;
 		prefab.AddComponent<Rigidbody>();
-		Sphere(prefab, 4, true);
-		Capsule(prefab, 0.5f, 1.5f);
+		Sphere(prefab, reach, true);
+		Capsule(prefab, 0.5f, height);
+		prefab.AddComponent<DestroyOnFall>();
+		return prefab;
+	}
+
+	static GameObject Weapon<T>(string type, int mags) where T : Weapon
+	{
+		var prefab = Pickup(type, 4, 1.5f);
 		var item = prefab.AddComponent<InteractiveItem>();
 		item.prompt = type;
 		item.skin = skin;
@@ -214,21 +222,15 @@ public static partial class Scenes
 		weapon.magIcon = Art(type + "Mag", 32, 32);
 		weapon.sprite = Part(prefab, "Sprite", Vector3.zero).transform;
 		weapon.sprite.localScale = new Vector3(2, 2, 2);
-		prefab.AddComponent<DestroyOnFall>();
 		return prefab;
 	}
 
 	static GameObject Battery(GameObject explosion)
 	{
-		var prefab = Engine.Prefab("Battery");
-		prefab.layer = Constants.EnemyIgnore;
-		prefab.AddComponent<Rigidbody>();
-		Sphere(prefab, 2, true);
-		Capsule(prefab, 0.5f, 1.2f);
+		var prefab = Pickup("Battery", 2, 1.2f);
 		var battery = prefab.AddComponent<Battery>();
 		battery.explosion = explosion;
 		battery.throwSpeed = 25;
-		prefab.AddComponent<DestroyOnFall>();
 		return prefab;
 	}
 

@@ -2,7 +2,6 @@
 // the host (example/) and the tests drive it: scenes registered as code, the frame in Unity's order,
 // messages by reflection, Instantiate's copy of a hierarchy, destroys and the serializer's defaults.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
