@@ -32,6 +32,11 @@ public class EnemyTests
 		Assert.Equal(1 - 1 / 7f, sun.intensity, 2);
 		Assert.Contains("label \"Wave 2\"", game.Screen);
 
+		Game.Spawner.GoTo(5);
+		game.Do("wait 6");
+		var giant = EnemyHealth.Enemies.Single(e => e.name.StartsWith("Frost Giant"));
+		Assert.Equal(4, giant.transform.position.y, 1);
+
 		Game.Spawner.GoTo(6);
 		game.Do("wait 1.1");
 		Assert.Contains("\"You survived!\"", game.Screen);

@@ -186,9 +186,12 @@ namespace UnityEngine {
 				body.transform.position += move;
 				foreach (var own in body.GetComponents<Collider>().Where(c => c.Active && !c.isTrigger)) {
 					foreach (var ground in all.Where(c => !c.isTrigger && c.attachedRigidbody == null && c.Meets(own))) {
-						// Only a body that was on or above the top lands on it; one that walks into its side passes.
+						// A body that was on or above the top lands on it; one that first meets it less deep than across
+						// (it starts inside) is pushed out upwards, as Unity's physics does; one that walks into its side passes.
 						Bounds g = ground.bounds, b = own.bounds;
-						if (b.min.y - move.y < g.max.y - 0.05f) continue;
+						float across = Math.Min(Math.Min(b.max.x - g.min.x, g.max.x - b.min.x), Math.Min(b.max.z - g.min.z, g.max.z - b.min.z));
+						bool met = meeting.Contains(Tuple.Create(own, ground)) || meeting.Contains(Tuple.Create(ground, own));
+						if (b.min.y - move.y < g.max.y - 0.05f && (met || g.max.y - b.min.y >= across)) continue;
 						body.transform.position += new Vector3(0, g.max.y - b.min.y, 0);
 						var v = body.velocity;
 						v.y = Math.Max(0, v.y);
