@@ -75,7 +75,10 @@ public class Battery : MonoBehaviour
     void OnCollisionEnter(Collision collision)
     {
         if (explodeOnImpact)
+        {
+            explodeOnImpact = false;
             Explode();
+        }
     }
 
     public void Explode() {

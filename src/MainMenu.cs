@@ -282,8 +282,7 @@ public class MainMenu : MenuBase {
 				}
 			}
 			
-			// Width always uses the map thumbnail size, even for the IAP list.
-			float controlWidth = items.Length * (mapThumbnailSize.x + listSpacing);
+			float controlWidth = items.Length * (thumbnailSize.x + listSpacing);
 			float start = 0 + selectListOffset;
 			float end = 0 + start + controlWidth;
 			Rect selectClipRect = new Rect(selectListPadding, Mathf.Max(0, Screen.height * 0.5f - thumbnailSize.y * 0.5f - 30 * Init.retinaMultiplier), Screen.width - selectListPadding * 2, thumbnailSize.y + listSpacing);

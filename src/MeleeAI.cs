@@ -238,9 +238,6 @@ public class MeleeAI : MonoBehaviour
                                 damage(destructible.gameObject, false);
                             }
                         }
-                        // Handles at most one damage time per frame; if a frame spans two, the
-                        // second is handled next frame.
-                        break;
                     }
                 }
                 // The last damage time ends the attack, so damages must not be empty and its last

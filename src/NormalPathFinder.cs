@@ -65,6 +65,7 @@ public class NormalPathFinder : PathFinder
                     {
                         pathIndex++;
                         target = path.corners[pathIndex];
+                        target.y = 0;
                         toTarget = target - pos;
                     }
                 

@@ -228,12 +228,13 @@ public class Player : MonoBehaviour
 	Vector3 rayIntersect(Ray ray)
 	{
 		float hitDist;
-		(new Plane(Vector3.up, transform.position.y)).Raycast(ray, out hitDist);
+		(new Plane(Vector3.up, -transform.position.y)).Raycast(ray, out hitDist);
 		return ray.GetPoint(hitDist);
 	}
 	
 	void fire(Vector3 hit, EnemyHealth enemy, bool critical)
 	{
+		if (weapon == null) return;
 		firedInCurrentState = true;
 		
 		if (weapon.Fire(hit, enemy, critical, fireMode)) {
@@ -341,8 +342,8 @@ public class Player : MonoBehaviour
 							} else {
 								enemy = EnemyHealth.Query(hit.point, itemEnemyQueryRadius, -1f);
 								if (enemy != null &&
-									Vector3.Dot(enemy.transform.position - transform.position,
-										hit.point - transform.position) > minAutoAimDot) {
+									Vector3.Dot((enemy.transform.position - transform.position).normalized,
+										(hit.point - transform.position).normalized) > minAutoAimDot) {
 									if (weapon.ammo > 0) {
 										miss = false;
 										fire(hit.point, enemy, false);

@@ -251,7 +251,7 @@ public class Quests : MonoBehaviour {
 				activeQuests = json["active"].AsArray;
 				// Walks backwards so removals do not shift entries still to be checked; drops
 				// saved keys whose config no longer exists.
-				for (var i = activeQuests.Count; i >= 0; i--) {
+				for (var i = activeQuests.Count - 1; i >= 0; i--) {
 					var key = activeQuests[i] as JSONData;
 					if (key == null || !configHash.ContainsKey(key)) {
 						activeQuests.Remove(i);

@@ -118,7 +118,7 @@ public class Spawner : MonoBehaviour {
 		iTween.ValueTo( gameObject, iTween.Hash(
 			"time", 3.0f,
 			"from", light.intensity,
-			"to", originalLightIntensity * 1.0f - waveIndex / 7.0f,
+			"to", originalLightIntensity * (1.0f - waveIndex / 7.0f),
 			"easetype", iTween.EaseType.easeInOutSine,
 			"onupdate", "updateLight"
 		) );

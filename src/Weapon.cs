@@ -213,7 +213,7 @@ public abstract class Weapon : MonoBehaviour
 	/// </summary>
 	public virtual void Consolidate(Weapon w)
 	{
-		Quests.Add("weaponpickup", 1);
+		w.CountPickup();
 		if (mags == -1)
 			return;
 		int m = Math.Min(maxMags - mags, w.mags);

@@ -58,9 +58,19 @@ public class PlayerTests
 	public void TappingAnEnemyShootsItAndANearTapAutoAims()
 	{
 		var game = Game.OnMap();
+		var giant = game.Put("Frost Giant", new Vector3(20, 4, 20)).GetComponent<EnemyHealth>();
+		// While moving, a second finger's tap on an enemy with no weapon in hand does nothing.
+		var errors = new System.IO.StringWriter();
+		var stderr = System.Console.Error;
+		System.Console.SetError(errors);
+		game.Do("down " + game.At(game.Player.transform.position), "wait 0.2", "down " + game.At(giant.transform.position) + " 1", "up 1", "up");
+		System.Console.SetError(stderr);
+		Assert.Equal(Player.State.Idle, game.Player.currentState);
+		Assert.DoesNotContain("Exception", errors.ToString());
+		Assert.Equal(6, giant.health);
+
 		var pistol = pickUpPistol(game);
 		Assert.Equal("Pistol", pistol.type);
-		var giant = game.Put("Frost Giant", new Vector3(20, 4, 20)).GetComponent<EnemyHealth>();
 
 		game.Tap(giant.transform.position);
 		Assert.Equal(6 - 1.1f, giant.health, 3);

@@ -90,9 +90,13 @@ namespace UnityEngine {
 
 	public enum KeyCode { None, Return }
 
+	public enum EventType { Repaint }
+
 	public class Event {
 		public static Event current = new Event();
 
 		public KeyCode keyCode;
+		/// <summary>The engine stand-in calls OnGUI once a frame, as the repaint pass.</summary>
+		public EventType type = EventType.Repaint;
 	}
 }
