@@ -51,13 +51,17 @@ public class MapTransition : MonoBehaviour {
 				// Unscaled time keeps the fade running while paused; the 0.05 s cap stops a long
 				// first frame from skipping it. OnGUI runs once per GUI event, so only the repaint
 				// advances the timer.
-				if (Event.current.type == EventType.Repaint) timer += Mathf.Min(0.05f, Time.unscaledDeltaTime);
+				if (Event.current.type == EventType.Repaint) {
+					timer += Mathf.Min(0.05f, Time.unscaledDeltaTime);
+				}
 				GUIBox.Draw(new Rect(0, 0, Screen.width, Screen.height), new Color(0,0,0,1 - (timer / transitionTime)));
 			}
 		} else {
 			GUI.depth = -10;
 			GUI.skin = skin;
-			if (Event.current.type == EventType.Repaint) timer += Mathf.Min(0.05f, Time.unscaledDeltaTime);
+			if (Event.current.type == EventType.Repaint) {
+				timer += Mathf.Min(0.05f, Time.unscaledDeltaTime);
+			}
 			// The fade-out goes from clear to black over transitionTime.
 			GUIBox.Draw(new Rect(0, 0, Screen.width, Screen.height), new Color(0,0,0,timer / transitionTime));
 			

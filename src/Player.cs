@@ -234,7 +234,9 @@ public class Player : MonoBehaviour
 	
 	void fire(Vector3 hit, EnemyHealth enemy, bool critical)
 	{
-		if (weapon == null) return;
+		if (weapon == null) {
+			return;
+		}
 		firedInCurrentState = true;
 		
 		if (weapon.Fire(hit, enemy, critical, fireMode)) {
